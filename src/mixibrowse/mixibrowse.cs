@@ -406,7 +406,7 @@ namespace mixibrowse
 		private void panel_Resize(object sender, System.EventArgs e) {
 			// Invalidate forces a full repaint, because the etched border spans the whole panel
 			// and a resize would otherwise leave stale edges.
-			this.panel1.Invalidate(null, false);
+			this.panel1.Invalidate(false);
 		}
 		
 		// -------------------------------------------
