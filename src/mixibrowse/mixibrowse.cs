@@ -147,6 +147,9 @@ namespace mixibrowse
 		public void UpdateTab() {
 			// Rebuilds every tab from root on each call; the old pages and their trees are
 			// discarded, so expansion state survives only through each component's Expanded flag.
+			// Focus in a tree moves to the tab control first: Mono throws when the page with the
+			// focused tree is removed.
+			if (this.tabControl.ContainsFocus) this.tabControl.Focus();
 			this.tabControl.TabPages.Clear();
 			
 			int i=0;
@@ -660,10 +663,14 @@ namespace mixibrowse
 			this.InitializeComponent();
 			this.root = root;
 			
-			// The download runs on its own thread, started from the constructor before the form is
-			// shown, so the dialog can accept Cancel while pages are fetched.
+			// The download runs on its own thread, started once the form and its controls exist
+			// (Load), so the dialog can accept Cancel while pages are fetched.
 			this.updateThread = new System.Threading.Thread(new System.Threading.ThreadStart(ThreadProc));
-			updateThread.Start();
+			this.Load += new System.EventHandler(this.form_Load);
+		}
+
+		private void form_Load(object sender, System.EventArgs e) {
+			this.updateThread.Start();
 		}
 
 		//-----------------------------------------------------
@@ -687,19 +694,20 @@ namespace mixibrowse
 			LogUpdateHandler handler = new LogUpdateHandler(this.LogUpdate);
 			try {
 				// On success the form closes itself. On failure the error text stays in the box
-				// and the button turns into a close button.
+				// and the button turns into a close button. The controls are changed on the UI
+				// thread only (Invoke).
 				Tour(root, handler);
-				this.Close();
+				this.Invoke(new MethodInvoker(this.Close));
 			} catch (System.Exception e) {
-				this.textBox.Text += "\r\n■■■ エラーが発生しました ■■■\r\n"
+				this.LogUpdate("\r\n■■■ エラーが発生しました ■■■\r\n"
 					+ e.Message
 					+ "\r\n\r\n■■■ 詳細情報 ■■■\r\n"
-					+ e.ToString();
+					+ e.ToString());
 			} finally {
 				// Clearing the reference in finally means Cancel afterwards just closes the form
 				// and does not abort a finished thread.
 				this.updateThread = null;
-				this.buttonCancel.Text = "閉じる";
+				this.Invoke(new MethodInvoker(delegate { this.buttonCancel.Text = "閉じる"; }));
 			}
 		}
 		
@@ -707,6 +715,10 @@ namespace mixibrowse
 		//	LogUpdate
 		//-----------------------------------------------------
 		public void LogUpdate(string line) {
+			if (this.InvokeRequired) {
+				this.Invoke(new LogUpdateHandler(this.LogUpdate), new object[] { line });
+				return;
+			}
 			this.textBox.Text += line + "\r\n";
 			this.textBox.Select(this.textBox.Text.Length, 0);
 			this.textBox.ScrollToCaret();
