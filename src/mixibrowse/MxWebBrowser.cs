@@ -21,6 +21,12 @@ namespace mixibrowse
         public bool Backable { get { return backable; } set { } }
         public bool Forwardable { get { return forwardable; } set { }}
 
+        public MxWebBrowser(){
+            // IE の CGID_IWebBrowser (検索 1, ソース 2)
+            IOleCommandTargetGuid = new Guid("ED016940-BD5B-11cf-BA4E-00C04FD70816");
+            CommandStateChange += new DWebBrowserEvents2_CommandStateChangeEventHandler(OnCommandStatusChange);
+        }
+
         /// <summary>
         /// Tracks only the back and forward commands; other command IDs are ignored, so Backable
         /// and Forwardable change only through this handler.
@@ -68,8 +74,7 @@ namespace mixibrowse
         /// <param name="pvaIn">値（入力）</param>
         /// <param name="pvaOut">値（出力）</param>
         public void Exec(uint nCmdId, uint nCmdExecOpt, ref object pvaIn, ref object pvaOut){
-            // The command group passed below is a never-assigned field, so it is always
-            // Guid.Empty.
+            // The command group passed below is IE's CGID_IWebBrowser, set in the constructor.
             new object();
             ((IOleCommandTarget) Document).Exec(
 				ref IOleCommandTargetGuid, 

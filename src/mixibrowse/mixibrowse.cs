@@ -581,8 +581,8 @@ namespace mixibrowse
 				// Click event.
 				Win32.NMHDR hdr = (Win32.NMHDR)Marshal.PtrToStructure(message.LParam, typeof(Win32.NMHDR) );
 				if (hdr.code == -2) {
-					// Because MouseUp also calls TreeViewEx_Click, a single click can raise
-					// ItemClick twice. That is harmless for leaves, but a folder may toggle twice.
+					// MouseUp also calls TreeViewEx_Click; TreeViewEx_Click clears mouseDownNode
+					// once it has raised ItemClick, so a single press raises it only once.
 					TreeViewEx_Click(this, new EventArgs());
 				}
 			}
@@ -628,6 +628,7 @@ namespace mixibrowse
 			if (this.clickItem && this.ItemClick != null && this.mouseDownNode != null) {
 				ItemClickEventArgs args = new ItemClickEventArgs(this.mouseDownNode, this.mouseDownButton);
 				this.ItemClick(this, args);
+				this.mouseDownNode = null;
 			}
 		}
 		
