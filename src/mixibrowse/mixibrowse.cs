@@ -699,16 +699,18 @@ namespace mixibrowse
 				// thread only (Invoke).
 				Tour(root, handler);
 				this.Invoke(new MethodInvoker(this.Close));
+			} catch (System.Threading.ThreadAbortException) {
+				// 中断: the dialog is closing, so its controls are left alone.
 			} catch (System.Exception e) {
 				this.LogUpdate("\r\n■■■ エラーが発生しました ■■■\r\n"
 					+ e.Message
 					+ "\r\n\r\n■■■ 詳細情報 ■■■\r\n"
 					+ e.ToString());
+				this.Invoke(new MethodInvoker(delegate { this.buttonCancel.Text = "閉じる"; }));
 			} finally {
 				// Clearing the reference in finally means Cancel afterwards just closes the form
 				// and does not abort a finished thread.
 				this.updateThread = null;
-				this.Invoke(new MethodInvoker(delegate { this.buttonCancel.Text = "閉じる"; }));
 			}
 		}
 		
