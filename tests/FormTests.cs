@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
@@ -76,9 +75,7 @@ namespace mixibrowse.Tests
 		public void SideBar_ItemClickOpensTheItemAndGreysIt()
 		{
 			using (Form1 form = Program.Open(Program.Start())) {
-				UpdateForm.Tour(form.MixiObjectRoot, null);
-				SideBar sideBar = Program.SideBar(form);
-				sideBar.UpdateTab();
+				SideBar sideBar = Program.Toured(form);
 				TreeNode item = sideBar.GetActiveTree().Nodes[0].Nodes[1];
 				sideBar.tree_NodeClicked(item);
 				Assert.Equal("http://mixi.jp/view_diary.pl?id=5002&owner_id=1002", Program.Browser(form).LocationURL);
@@ -97,9 +94,7 @@ namespace mixibrowse.Tests
 		public void SideBar_OnePressOnAFolderTogglesItOnce()
 		{
 			using (Form1 form = Program.Open(Program.Start())) {
-				UpdateForm.Tour(form.MixiObjectRoot, null);
-				SideBar sideBar = Program.SideBar(form);
-				sideBar.UpdateTab();
+				SideBar sideBar = Program.Toured(form);
 				TreeView tree = sideBar.GetActiveTree();
 				TreeNode folder = tree.Nodes[0];
 
@@ -116,8 +111,7 @@ namespace mixibrowse.Tests
 		public void SideBar_ShowsAtMostMaxChildrenItemsAndNoFactory()
 		{
 			using (Form1 form = Program.Open(Program.Start())) {
-				UpdateForm.Tour(form.MixiObjectRoot, null);
-				SideBar sideBar = Program.SideBar(form);
+				SideBar sideBar = Program.Toured(form);
 				MixiObjectFactoryFolder folder = Program.Folder(form.MixiObjectRoot, 0, 0);
 				folder.MaxChildren = 2;
 				sideBar.UpdateTab();
@@ -156,7 +150,7 @@ namespace mixibrowse.Tests
 				Assert.Equal("http://www.mb-site.example/program/mb/", Program.Browser(form).LocationURL);
 			}
 			using (About about = new About()) {
-				Assert.Contains(Array.ConvertAll(new ArrayList(about.Controls).ToArray(), c => ((Control)c).Text), t => t.Contains(MixiBrowse.VersionText));
+				Assert.Contains(MixiBrowse.VersionText, Find(about, "labelVersion").Text);
 			}
 		}
 

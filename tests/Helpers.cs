@@ -76,6 +76,15 @@ namespace mixibrowse.Tests
 			return null;
 		}
 
+		// the sidebar after a tour of the form's tree
+		public static SideBar Toured(Form1 form)
+		{
+			UpdateForm.Tour(form.MixiObjectRoot, null);
+			SideBar sideBar = SideBar(form);
+			sideBar.UpdateTab();
+			return sideBar;
+		}
+
 		// a menu item by the start of each level's text, such as ("表示", "移動", "前へ戻る")
 		public static MenuItem Menu(Form1 form, params string[] path)
 		{
