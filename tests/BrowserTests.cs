@@ -1,3 +1,5 @@
+using System.Reflection;
+using System.Windows.Forms;
 using mixibrowse;
 using Xunit;
 
@@ -46,7 +48,19 @@ namespace mixibrowse.Tests
 				Assert.Equal("http://mixi.jp/list_friend.pl", browser.LocationURL);
 				Program.Popup(Program.Menu(form, "表示"));
 				Assert.False(Program.Menu(form, "表示", "移動", "次へ進む").Enabled);
+
+				// the keys shown on the menu, taken before the browser sees them
+				Key(form, Keys.Alt | Keys.Left);
+				Assert.Equal("http://mixi.jp/home.pl", browser.LocationURL);
+				Key(form, Keys.Alt | Keys.Right);
+				Assert.Equal("http://mixi.jp/list_friend.pl", browser.LocationURL);
 			}
+		}
+
+		private static void Key(Form1 form, Keys keys)
+		{
+			object[] args = { new Message(), keys };
+			Assert.True((bool)typeof(Form1).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args));
 		}
 
 		// the stand-in answers an unknown command group with OLECMDERR_E_UNKNOWNGROUP

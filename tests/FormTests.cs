@@ -38,6 +38,26 @@ namespace mixibrowse.Tests
 		}
 
 		[Fact]
+		public void Start_RestoresTheSavedWindowAndToursWithTheSideBarHidden()
+		{
+			Settings settings = Program.Start();
+			settings.WindowLocation = new Point(20, 20);
+			settings.WindowSize = new Size(900, 600);
+			settings.SideBarWidth = 250;
+			settings.showSideBar = false;
+			using (Form1 form = Program.Open(settings)) {
+				SideBar sideBar = Program.SideBar(form);
+				Assert.Equal(new Size(900, 600), form.ClientSize);
+				Assert.Equal(250, sideBar.Width);
+				Assert.False(sideBar.Visible);
+
+				Program.Menu(form, "表示", "巡回").PerformClick();
+				Program.Menu(form, "表示", "サイドバー", "表示/非表示").PerformClick();
+				Assert.Equal(4, sideBar.GetActiveTree().Nodes[0].Nodes.Count);
+			}
+		}
+
+		[Fact]
 		public void Close_SavesTheWindowAndTheTree()
 		{
 			Settings settings = Program.Start();
@@ -82,9 +102,9 @@ namespace mixibrowse.Tests
 				Assert.True(((MixiObject)item.Tag).Visited);
 				Assert.Equal(SystemColors.GrayText, item.ForeColor);
 
-				// rebuilt with the focus in the tree, as after a tour
+				// 巡回 with the focus in the tree
 				sideBar.GetActiveTree().Focus();
-				sideBar.UpdateTab();
+				Program.Menu(form, "表示", "巡回").PerformClick();
 				Assert.Equal(SystemColors.GrayText, sideBar.GetActiveTree().Nodes[0].Nodes[1].ForeColor);
 				Assert.Equal(SystemColors.WindowText, sideBar.GetActiveTree().Nodes[0].Nodes[0].ForeColor);
 			}
@@ -165,6 +185,17 @@ namespace mixibrowse.Tests
 				object url = "http://mixi.jp/list_friend.pl", target = "_blank", nil = null;
 				browser.Navigate2(ref url, ref nil, ref target, ref nil, ref nil);
 				Assert.Equal("http://mixi.jp/list_friend.pl", browser.LocationURL);
+			}
+		}
+
+		// Windows' Internet Options: stubs/inetcpl.cpl on PATH
+		[Fact]
+		public void InternetOptions_RunsInetcpl()
+		{
+			string stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs"));
+			Environment.SetEnvironmentVariable("PATH", stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+			using (Form1 form = Program.Open(Program.Start())) {
+				Program.Menu(form, "ツール", "インターネットオプション").PerformClick();
 			}
 		}
 

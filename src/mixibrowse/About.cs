@@ -16,6 +16,7 @@ namespace mixibrowse
 		public About()
 		{
 			InitializeComponent();
+			this.labelName.Text = Application.ProductName;
 			this.labelVersion.Text = "バージョン " + MixiBrowse.VersionText;
 		}
 
@@ -31,7 +32,6 @@ namespace mixibrowse
 			this.labelName.Location = new System.Drawing.Point(16, 16);
 			this.labelName.Name = "labelName";
 			this.labelName.Size = new System.Drawing.Size(232, 16);
-			this.labelName.Text = "mixiブラウザ";
 			// 
 			// labelVersion
 			// 

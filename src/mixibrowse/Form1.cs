@@ -129,10 +129,9 @@ namespace mixibrowse
             InitializeComponent();
             this.browserPane.Init(this);
             // settings is assigned only after browserPane.Init, so Init and anything it triggers
-            // must not read this.settings. LoadSettings needs both settings and the controls, so
-            // it goes last.
+            // must not read this.settings. LoadSettings needs both settings and the controls, and
+            // runs in form_Load, once the font scaling is done and the sidebar has loaded.
             this.settings = settings;
-            this.LoadSettings();
         }
 
 		/// <summary>
@@ -800,6 +799,7 @@ namespace mixibrowse
 		#region フォーム
 		private void form_Load(object sender, System.EventArgs e)
 		{
+			this.LoadSettings();
 			if (this.settings.TourOnStartUp)
 			{
 				this.TourBackground();
@@ -841,13 +841,12 @@ namespace mixibrowse
                 case Keys.Alt | Keys.X:
                     this.menuFocusBrowser_Click(this, null);
                     return true;
-                // Alt+Left and Alt+Right move focus to the page, the same as Alt+X; they do not
-                // call GoBack or GoForward.
+                // 次へ進む・前へ戻る (移動メニューと同じ)
                 case Keys.Alt | Keys.Right:
-                    this.menuFocusBrowser_Click(this, null);
+                    this.menuGoForward_Click(this, null);
                     return true;
                 case Keys.Alt | Keys.Left:
-                    this.menuFocusBrowser_Click(this, null);
+                    this.menuGoBack_Click(this, null);
                     return true;
             }
 

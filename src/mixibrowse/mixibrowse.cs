@@ -147,9 +147,9 @@ namespace mixibrowse
 		public void UpdateTab() {
 			// Rebuilds every tab from root on each call; the old pages and their trees are
 			// discarded, so expansion state survives only through each component's Expanded flag.
-			// Focus in a tree moves to the tab control first: Mono throws when the page with the
-			// focused tree is removed.
-			if (this.tabControl.ContainsFocus) this.tabControl.Focus();
+			// A tree that is the active control, focused or not (after the tour dialog closes),
+			// hands it to the tab control first: Mono throws when the page with it is removed.
+			if (this.tabControl.Contains(this.ActiveControl)) this.tabControl.Focus();
 			this.tabControl.TabPages.Clear();
 			
 			int i=0;
