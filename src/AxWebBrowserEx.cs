@@ -63,7 +63,7 @@ internal class Win32
 	public struct NMHDR
 	{
 		public IntPtr  hwndFrom;
-		public int idFrom;
+		public IntPtr idFrom;
 		public int code;
 	}
 
@@ -120,5 +120,5 @@ public struct OLECMDTEXT
 	public uint cwActual;
 	public uint cwBuf;
 	[MarshalAs(UnmanagedType.ByValTStr, SizeConst=100)]
-	public char rgwz;
+	public string rgwz;
 }

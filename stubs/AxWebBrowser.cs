@@ -65,10 +65,11 @@ namespace AxSHDocVw
 		}
 	}
 
-	public class DWebBrowserEvents2_NewWindow2Event
+	public class DWebBrowserEvents2_NewWindow3Event
 	{
 		public object ppDisp;
 		public bool cancel;
+		public string bstrUrl;
 	}
 
 	public class DWebBrowserEvents2_CommandStateChangeEvent
@@ -84,7 +85,7 @@ namespace AxSHDocVw
 	}
 
 	public delegate void DWebBrowserEvents2_StatusTextChangeEventHandler(object sender, DWebBrowserEvents2_StatusTextChangeEvent e);
-	public delegate void DWebBrowserEvents2_NewWindow2EventHandler(object sender, DWebBrowserEvents2_NewWindow2Event e);
+	public delegate void DWebBrowserEvents2_NewWindow3EventHandler(object sender, DWebBrowserEvents2_NewWindow3Event e);
 	public delegate void DWebBrowserEvents2_CommandStateChangeEventHandler(object sender, DWebBrowserEvents2_CommandStateChangeEvent e);
 
 	//======================================================================
@@ -105,7 +106,7 @@ namespace AxSHDocVw
 		private HtmlDocument document;
 
 		public event DWebBrowserEvents2_StatusTextChangeEventHandler StatusTextChange;
-		public event DWebBrowserEvents2_NewWindow2EventHandler NewWindow2;
+		public event DWebBrowserEvents2_NewWindow3EventHandler NewWindow3;
 		public event DWebBrowserEvents2_CommandStateChangeEventHandler CommandStateChange;
 
 		public AxWebBrowser()
@@ -136,15 +137,16 @@ namespace AxSHDocVw
 
 		//-----------------------------------------------------
 		//	Navigate2
-		//	"_blank" を指定すると新しいウィンドウを求める
+		//	"_blank" を指定すると、ページのスクリプトのように
+		//	ステータスを変えずに新しいウィンドウを求める
 		//-----------------------------------------------------
 		public void Navigate2(ref object URL, ref object Flags, ref object TargetFrameName, ref object PostData, ref object Headers)
 		{
 			string url = (string)URL;
-			this.RaiseStatusText(url);
 			if ("_blank".Equals(TargetFrameName)) {
-				DWebBrowserEvents2_NewWindow2Event e = new DWebBrowserEvents2_NewWindow2Event();
-				if (this.NewWindow2 != null) this.NewWindow2(this, e);
+				DWebBrowserEvents2_NewWindow3Event e = new DWebBrowserEvents2_NewWindow3Event();
+				e.bstrUrl = url;
+				if (this.NewWindow3 != null) this.NewWindow3(this, e);
 				this.SetCommand(e.cancel ? "新しいウィンドウを中止" : "新しいウィンドウ " + url);
 				return;
 			}

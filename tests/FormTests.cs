@@ -185,6 +185,12 @@ namespace mixibrowse.Tests
 				object url = "http://mixi.jp/list_friend.pl", target = "_blank", nil = null;
 				browser.Navigate2(ref url, ref nil, ref target, ref nil, ref nil);
 				Assert.Equal("http://mixi.jp/list_friend.pl", browser.LocationURL);
+
+				// another site's window opens, whatever the status bar holds
+				url = "http://www.example.com/";
+				browser.Navigate2(ref url, ref nil, ref target, ref nil, ref nil);
+				Assert.Equal("新しいウィンドウ http://www.example.com/", browser.LastCommand);
+				Assert.Equal("http://mixi.jp/list_friend.pl", browser.LocationURL);
 			}
 		}
 

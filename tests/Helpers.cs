@@ -53,10 +53,13 @@ namespace mixibrowse.Tests
 			}
 		}
 
-		public static void SetCookie(string session)
+		// the site's session cookie, after the site's other cookies
+		public static void SetCookie(string session, params string[] others)
 		{
 			string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cookies.txt");
-			File.WriteAllText(path, "mixi.jp\tBF_SESSION=" + session + "\n");
+			string lines = "";
+			foreach (string other in others) lines += "mixi.jp\t" + other + "\n";
+			File.WriteAllText(path, lines + "mixi.jp\tBF_SESSION=" + session + "\n");
 			Environment.SetEnvironmentVariable("WININET_COOKIES", path);
 		}
 

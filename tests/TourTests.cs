@@ -86,6 +86,14 @@ namespace mixibrowse.Tests
 
 			Assert.Equal(before, Items(Program.Folder(root, 0, 2)));
 			Assert.Equal(3, before.Count);
+
+			// the session again, behind another cookie of the site
+			Program.SetCookie(Program.Session, "lang=ja");
+			Program.Refetch();
+			root = new MixiObjectRoot();
+			root.Init();
+			UpdateForm.Tour(root, null);
+			Assert.Equal(3, Items(Program.Folder(root, 0, 2)).Count);
 		}
 
 		[Fact]

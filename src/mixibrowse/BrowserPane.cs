@@ -53,7 +53,7 @@ namespace mixibrowse
 			this.wb.Size = new System.Drawing.Size(376, 368);
 			this.wb.TabIndex = 0;
 			this.wb.StatusTextChange += new AxSHDocVw.DWebBrowserEvents2_StatusTextChangeEventHandler(this.browser_StatusTextChange);
-			this.wb.NewWindow2 += new AxSHDocVw.DWebBrowserEvents2_NewWindow2EventHandler(this.wb_NewWindow2);
+			this.wb.NewWindow3 += new AxSHDocVw.DWebBrowserEvents2_NewWindow3EventHandler(this.wb_NewWindow3);
 			// 
 			// BrowserPane
 			// 
@@ -88,14 +88,13 @@ namespace mixibrowse
 			} catch (Exception) {
 			}
 		}
-		private void wb_NewWindow2(object sender, AxSHDocVw.DWebBrowserEvents2_NewWindow2Event e)
+		private void wb_NewWindow3(object sender, AxSHDocVw.DWebBrowserEvents2_NewWindow3Event e)
 		{
-			// The target is read back from the status panel, which browser_StatusTextChange fills
-			// with the browser's status text; site links are kept out of a new window and opened
-			// in this pane.
-			if (form1.StatusBar.Panels[0].Text.StartsWith("http://mixi.jp/")) {
+			// The target is the address the new window asks for; site links are kept out of a
+			// new window and opened in this pane.
+			if (e.bstrUrl.StartsWith("http://mixi.jp/")) {
 				e.cancel = true;
-				this.wb.Navigate(form1.StatusBar.Panels[0].Text);
+				this.wb.Navigate(e.bstrUrl);
 			}
 		}
 	}

@@ -1142,6 +1142,7 @@ namespace mixibrowse
         {
             SettingForm form = new SettingForm();
             form.ShowDialog(this);
+            form.Dispose();
         }
         #endregion
 
@@ -1168,16 +1169,19 @@ namespace mixibrowse
         /// <summary>
         /// A manual tour runs on the UI thread inside a modal UpdateForm. The touring flag keeps a
         /// timer tick from starting a background tour while the dialog is open, and a second Ctrl+M
-        /// from starting a second tour.
+        /// from starting a second tour. It is tested and set under a lock, as the worker does.
         /// </summary>
         private void Tour()
         {
-			if (this.touring) return;
-			this.touring = true;
+			lock (this) {
+				if (this.touring) return;
+				this.touring = true;
+			}
 			this.statusTour.Text = "巡回中です...";
 
 			UpdateForm form = new UpdateForm(root);
 			form.ShowDialog(this);
+			form.Dispose();
 
 			// The sidebar is refreshed only after the dialog closes, so it shows whatever the tour
 			// wrote into root.
@@ -1194,29 +1198,33 @@ namespace mixibrowse
 		/// </summary>
 		private void TourBackground()
 		{
-			// This only checks the flag and does not set it. The worker sets it, so two ticks
-			// close together could still start two threads before either one sets the flag.
+			// This only checks the flag and does not set it. The worker sets it under a lock, so of
+			// two threads started by two ticks close together only the first one tours.
 			if (this.touring) return;
+			// The status text is set here, on the UI thread: at start-up (Load) the window may
+			// not have the handle yet that the worker would Invoke on.
+			this.statusTour.Text = "定期巡回中です...";
 
-			// バックグラウンド処理
+			// バックグラウンド処理 (the process does not wait for it when the window closes)
 			this.threadTour = new Thread(new ThreadStart(this.TourBackgroundProc));
+			threadTour.IsBackground = true;
 			threadTour.Start();
 		}
 
 		/// <summary>
-		/// Runs on a worker thread started by TourBackground. Only the call that refreshes the
-		/// sidebar tab goes through Invoke; the touring flag, the status text and lastTour are set
-		/// straight from this thread.
+		/// Runs on a worker thread started by TourBackground. The closing status text, the sidebar
+		/// tab and the error box go through Invoke; the touring flag and lastTour are set straight
+		/// from this thread.
 		/// </summary>
 		private void TourBackgroundProc()
 		{
-			// Checked a second time because TourBackground only tests the flag before the thread
-			// starts. touring is cleared only after the status text is updated, so a second tour
-			// cannot start while this one is still running.
-			if (this.touring) return;
-			this.touring = true;
-			// Changes the status text from the worker thread without Invoke.
-			this.statusTour.Text = "定期巡回中です...";
+			// Checked a second time, under the lock that Tour also takes, because TourBackground
+			// only tests the flag before the thread starts. touring is cleared only after the
+			// status text is updated, so a second tour cannot start while this one is still running.
+			lock (this) {
+				if (this.touring) return;
+				this.touring = true;
+			}
 
 			// 定期巡回
 			try
@@ -1228,11 +1236,13 @@ namespace mixibrowse
 			}
 			catch (System.Exception e)
 			{
-				// The error box is shown from the worker thread with the form as owner. Until it
-				// is dismissed, touring stays true and no other tour can start.
-				MessageBox.Show(this, "■■■ エラーが発生しました ■■■\r\n" +
+				// The window has closed during the tour: there is nothing left to show it on.
+				if (this.IsDisposed) return;
+				// The error box is shown on the UI thread with the form as owner. Until it is
+				// dismissed, touring stays true and no other tour can start.
+				this.Invoke(new MethodInvoker(delegate { MessageBox.Show(this, "■■■ エラーが発生しました ■■■\r\n" +
 					e.Message + "\r\n\r\n" +
-					"■■■ 詳細情報 ■■■\r\n" + e.ToString(), "定期巡回中にエラーが発生しました");
+					"■■■ 詳細情報 ■■■\r\n" + e.ToString(), "定期巡回中にエラーが発生しました"); }));
 			}
 			finally
 			{
@@ -1241,7 +1251,7 @@ namespace mixibrowse
 				// each time.
 				this.lastTour = DateTime.Now;
 			}
-			this.statusTour.Text = this.lastTour.ToString() + " 巡回";
+			this.Invoke(new MethodInvoker(delegate { this.statusTour.Text = this.lastTour.ToString() + " 巡回"; }));
 
 			this.touring = false;
 		}

@@ -664,13 +664,13 @@ namespace mixibrowse
 			this.InitializeComponent();
 			this.root = root;
 			
-			// The download runs on its own thread, started once the form and its controls exist
-			// (Load), so the dialog can accept Cancel while pages are fetched.
+			// The download runs on its own thread, started once the dialog is shown and its window
+			// is there to Invoke on (Shown), so the dialog can accept Cancel while pages are fetched.
 			this.updateThread = new System.Threading.Thread(new System.Threading.ThreadStart(ThreadProc));
-			this.Load += new System.EventHandler(this.form_Load);
+			this.Shown += new System.EventHandler(this.form_Shown);
 		}
 
-		private void form_Load(object sender, System.EventArgs e) {
+		private void form_Shown(object sender, System.EventArgs e) {
 			this.updateThread.Start();
 		}
 
@@ -683,6 +683,13 @@ namespace mixibrowse
 				if (this.components != null)
 				{
 					this.components.Dispose();
+				}
+				// A tour still running when the dialog goes (closed from the title bar) stops,
+				// as with 中断, and touches the dialog no more. The thread clears the field as it
+				// ends, so it is read once.
+				System.Threading.Thread thread = this.updateThread;
+				if (thread != null) {
+					thread.Abort();
 				}
 			}
 			base.Dispose( disposing );

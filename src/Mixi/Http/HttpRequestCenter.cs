@@ -94,12 +94,14 @@ namespace Mixi.Http
 			System.Text.StringBuilder cookieBuf = new System.Text.StringBuilder((int)size);
 			
 			Win32.InternetGetCookie("http://mixi.jp/", "BF_SESSION", cookieBuf, ref size);
-			string buf = cookieBuf.ToString();
-			// The returned text has the form "BF_SESSION=value"; only the value is stored, scoped
-			// to mixi.jp with path "/".
-			if (buf.StartsWith("BF_SESSION=")) {
-				Cookie cookie = new Cookie("BF_SESSION", buf.Substring("BF_SESSION=".Length), "/", "mixi.jp");
-				this.cookieContainer.Add(cookie);
+			// The returned text holds every cookie of mixi.jp, "name=value" joined by "; ", whatever
+			// name is asked for; only the BF_SESSION value is stored, scoped to mixi.jp with path "/".
+			foreach (string part in cookieBuf.ToString().Split(';')) {
+				string buf = part.Trim();
+				if (buf.StartsWith("BF_SESSION=")) {
+					Cookie cookie = new Cookie("BF_SESSION", buf.Substring("BF_SESSION=".Length), "/", "mixi.jp");
+					this.cookieContainer.Add(cookie);
+				}
 			}
 		}
 		
