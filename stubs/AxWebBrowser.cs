@@ -67,7 +67,6 @@ namespace AxSHDocVw
 
 	public class DWebBrowserEvents2_NewWindow3Event
 	{
-		public object ppDisp;
 		public bool cancel;
 		public string bstrUrl;
 	}
