@@ -71,14 +71,13 @@ internal class Win32
 	public static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
 
     // LPARAMから下位ワードを取得します。
-    public static uint GetHiword(uint param)
+    public static uint GetLoword(uint param)
     {
-        // Returns bits 0 to 15 of the value, whatever the method name says.
         return param & 0xFFFF;
     }
 
     // LPARAMから上位ワードを取得します。
-    public static uint GetLowward(uint param)
+    public static uint GetHiword(uint param)
     {
         // Returns bits 16 to 31 shifted down; for 0x00120034 this gives 0x0012.
         return (param >> 16) & 0xFFFF;

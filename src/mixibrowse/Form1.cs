@@ -589,7 +589,7 @@ namespace mixibrowse
             this.menuTour.Index = 9;
             this.menuTour.Shortcut = System.Windows.Forms.Shortcut.CtrlM;
             this.menuTour.Text = "巡回(&T)";
-            this.menuTour.Click += new System.EventHandler(this.menumenuTour_Click);
+            this.menuTour.Click += new System.EventHandler(this.menuTour_Click);
             // 
             // menuPeriodicTour
             // 
@@ -1066,7 +1066,7 @@ namespace mixibrowse
             w.Stop();
         }
 
-        private void menumenuTour_Click(object sender, System.EventArgs e)
+        private void menuTour_Click(object sender, System.EventArgs e)
         {
             this.Tour();
         }

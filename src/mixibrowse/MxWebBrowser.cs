@@ -10,7 +10,7 @@ namespace mixibrowse
     /// </summary>
     public class MxWebBrowser : AxWebBrowser
     {
-        private Guid IOleCommandTargetGuid;
+        private Guid CGID_IWebBrowser;
 
         private bool backable;
         private bool forwardable;
@@ -23,7 +23,7 @@ namespace mixibrowse
 
         public MxWebBrowser(){
             // IE の CGID_IWebBrowser (検索 1, ソース 2)
-            IOleCommandTargetGuid = new Guid("ED016940-BD5B-11cf-BA4E-00C04FD70816");
+            CGID_IWebBrowser = new Guid("ED016940-BD5B-11cf-BA4E-00C04FD70816");
             CommandStateChange += new DWebBrowserEvents2_CommandStateChangeEventHandler(OnCommandStatusChange);
         }
 
@@ -74,10 +74,9 @@ namespace mixibrowse
         /// <param name="pvaIn">値（入力）</param>
         /// <param name="pvaOut">値（出力）</param>
         public void Exec(uint nCmdId, uint nCmdExecOpt, ref object pvaIn, ref object pvaOut){
-            // The command group passed below is IE's CGID_IWebBrowser, set in the constructor.
             new object();
             ((IOleCommandTarget) Document).Exec(
-				ref IOleCommandTargetGuid, 
+				ref CGID_IWebBrowser, 
 				nCmdId, 
 				nCmdExecOpt,
                 ref pvaIn, 

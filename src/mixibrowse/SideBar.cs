@@ -181,7 +181,7 @@ namespace mixibrowse
 					tree.KeyDown += new System.Windows.Forms.KeyEventHandler(this.tree_KeyDown);
 					tree.ItemClick += new ItemClickEventHandler(this.tree_ItemClick);
 					tree.AfterExpand += new System.Windows.Forms.TreeViewEventHandler(this.tree_AfterExpand);
-					tree.AfterCollapse += new System.Windows.Forms.TreeViewEventHandler(this.tree_AfterCollaspe);
+					tree.AfterCollapse += new System.Windows.Forms.TreeViewEventHandler(this.tree_AfterCollapse);
 
 					page.Controls.Add(tree);
 					
@@ -319,7 +319,7 @@ namespace mixibrowse
 		}
 
 		// -------------------------------------------
-		// mixibrowse.SideBar.tree_ItemClicked()
+		// mixibrowse.SideBar.tree_ItemClick()
 		// ツリーアイテムがクリックされた
 		// -------------------------------------------
 		private void tree_ItemClick(object sender, ItemClickEventArgs e) {
@@ -358,12 +358,12 @@ namespace mixibrowse
 		}
 
 		// -------------------------------------------
-		// mixibrowse.SideBar.tree_AfterCollaspe()
+		// mixibrowse.SideBar.tree_AfterCollapse()
 		// ツリーアイテムが閉じられたので
 		// フォルダーアイコンを閉じたものに変えて
 		// ノードが閉じられているというフラグをたてる
 		// -------------------------------------------
-		private void tree_AfterCollaspe(object sender, TreeViewEventArgs e) {
+		private void tree_AfterCollapse(object sender, TreeViewEventArgs e) {
 			this.SetFolderIcon(e);
 			if (e.Node.Tag is MixiObjectComponent) {
 				((MixiObjectComponent)e.Node.Tag).Expanded = false;
@@ -807,10 +807,10 @@ namespace mixibrowse
 			// Walks only two levels: each child of the root, such as a tab, and that child's
 			// direct children. Only MixiObjectFactoryFolder entries at the second level are
 			// updated.
-			foreach (MixiObject obj in root.Children) {
-				foreach (MixiObject tab in obj.Children) {
-					if (tab is MixiObjectFactoryFolder) {
-						MixiObjectFactoryFolder folder = (MixiObjectFactoryFolder)tab;
+			foreach (MixiObject tab in root.Children) {
+				foreach (MixiObject child in tab.Children) {
+					if (child is MixiObjectFactoryFolder) {
+						MixiObjectFactoryFolder folder = (MixiObjectFactoryFolder)child;
 						
 						try {
 							if (handler != null) {

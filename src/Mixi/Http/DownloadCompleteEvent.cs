@@ -9,7 +9,7 @@ namespace Mixi.Http
 	public class DownloadCompleteEvent
 	{
 		//-----------------------------------------------------
-		//	finctions/properties
+		//	functions/properties
 		//-----------------------------------------------------
 		public string CompleteRange {
 			get {
