@@ -575,12 +575,11 @@ namespace mixibrowse
 		// -------------------------------------------
 		protected override void WndProc(ref System.Windows.Forms.Message message) {
 			//=== OCM_NOTIFY / NM_CLICK ===
-			if (message.Msg == 0x204E) {
-				// OCM_NOTIFY is a notification reflected back to the control, and -2 is NM_CLICK.
-				// Click is raised from here, since this notification can arrive without a normal
-				// Click event.
+			if (message.Msg == (int)Win32.OCM.OCM_NOTIFY) {
+				// OCM_NOTIFY is a notification reflected back to the control. Click is raised from
+				// here, since this notification can arrive without a normal Click event.
 				Win32.NMHDR hdr = (Win32.NMHDR)Marshal.PtrToStructure(message.LParam, typeof(Win32.NMHDR) );
-				if (hdr.code == -2) {
+				if (hdr.code == (int)Win32.NM.NM_CLICK) {
 					// MouseUp also calls TreeViewEx_Click; TreeViewEx_Click clears mouseDownNode
 					// once it has raised ItemClick, so a single press raises it only once.
 					TreeViewEx_Click(this, new EventArgs());
