@@ -52,8 +52,7 @@ namespace mixibrowse
         {
             get
             {
-                string ver = String.Format("{0}.{1}.{2}", Version.Major, Version.Minor, Version.Build);
-                return ver;
+                return String.Format("{0}.{1}.{2}", Version.Major, Version.Minor, Version.Build);
             }
         }
 

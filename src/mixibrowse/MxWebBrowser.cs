@@ -74,7 +74,6 @@ namespace mixibrowse
         /// <param name="pvaIn">値（入力）</param>
         /// <param name="pvaOut">値（出力）</param>
         public void Exec(uint nCmdId, uint nCmdExecOpt, ref object pvaIn, ref object pvaOut){
-            new object();
             ((IOleCommandTarget) Document).Exec(
 				ref CGID_IWebBrowser, 
 				nCmdId, 

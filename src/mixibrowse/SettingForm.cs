@@ -73,7 +73,7 @@ namespace mixibrowse
             base.Dispose( disposing );
         }
 
-        #region I-n-i-t-i-a-l-i-z-e-C-o-m-p-o-n-e-n-t
+        #region InitializeComponent
 
         #region Windows フォーム デザイナで生成されたコード 
         /// <summary>
@@ -394,8 +394,7 @@ namespace mixibrowse
         {
             // Both radios share this handler and each fires it on change; the box is enabled only
             // when the custom radio raised the event.
-            bool c = sender.Equals(radioProxyOriginal);
-            proxyServer.Enabled = c;
+            proxyServer.Enabled = sender.Equals(radioProxyOriginal);
         }
         #endregion
 
@@ -444,6 +443,6 @@ namespace mixibrowse
 
             Close();
         }
-		#endregion // I-n-i-t-i-a-l-i-z-e-C-o-m-p-o-n-e-n-t
+		#endregion // InitializeComponent
 	}
 }
